@@ -161,20 +161,20 @@ namespace DevelopingFire
         private void CheckDept()
         {
             dynamic PlayerData = GetPlayerData();
-            if (PlayerData.Department == "Los Santos Police Department" || (((PlayerData.Callsign).Substring(0, 4)) == "LSPD") || (((PlayerData.Callsign).Substring(0, 4)) == "CITY"))
+            if (PlayerData.Department == "Los Santos Police Department" || PlayerData.Callsign.StartsWith("LSPD") || PlayerData.Callsign.StartsWith("CITY"))
             {
                 // The upper bound 4 is exclusive, so any of the four sites 0-3 can be picked.
                 jobSelect = random.Next(0, 4);
                 return;
             }
-            else if (PlayerData.Department == "San Andreas Park Rangers" || (((PlayerData.Callsign).Substring(0, 5)) == "PARKS") || (((PlayerData.Callsign).Substring(0, 4)) == "SAPR"))
+            else if (PlayerData.Department == "San Andreas Park Rangers" || PlayerData.Callsign.StartsWith("PARKS") || PlayerData.Callsign.StartsWith("SAPR"))
             {
                 // Random.Next treats its upper bound as exclusive, and with equal bounds it
                 // returns the lower one, so this always picks 2 (VWH).
                 jobSelect = random.Next(2, 2);
                 return;
             }
-            else if (PlayerData.Department == "Los Santos University Police" || (((PlayerData.Callsign).Substring(0, 4)) == "LSUP"))
+            else if (PlayerData.Department == "Los Santos University Police" || PlayerData.Callsign.StartsWith("LSUP"))
             {
                 // Equal bounds here always give 1 (LSU).
                 jobSelect = random.Next(1, 1);
