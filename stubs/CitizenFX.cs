@@ -44,8 +44,7 @@ namespace CitizenFX.Core
     public abstract class BaseScript
     {
         static long clock; // game milliseconds
-        static long order;
-        static readonly List<(long Due, long Order, Action Resume)> waiting = new List<(long, long, Action)>();
+        static readonly List<(long Due, Action Resume)> waiting = new List<(long, Action)>();
 
         /// <summary>Game milliseconds per real millisecond; the host sets it.</summary>
         public static double Speed { get; set; } = 1;
@@ -86,7 +85,7 @@ namespace CitizenFX.Core
 
             public Wait GetAwaiter() => this;
             public bool IsCompleted => false;
-            public void OnCompleted(Action resume) => waiting.Add((due, order++, resume));
+            public void OnCompleted(Action resume) => waiting.Add((due, resume));
             public void GetResult() { }
         }
     }
