@@ -13,6 +13,7 @@ namespace DevelopingFire
     {
         int jobSelect; //Decides which location and variables to use for the call
         bool isFireDept;
+        bool callEnded; //Set when the call ends, so no fire starts and the fire loop stops after that.
 
         private List<FireScript.Fire> ActiveFires = new List<FireScript.Fire>(); //List to handle all active fires.
         /// <summary>
@@ -198,6 +199,7 @@ namespace DevelopingFire
 
         private void StartFire(Vector3 firePos, int maxFlames, int maxRange, bool explosion)
         {
+            if (callEnded) return; //FireSpreader's timers can still run out after the call has ended.
             Vector3 firePosI = firePos;
             // The flame is lowered so it sits on the ground instead of above it. For example, a
             // site at Z 13.071 gives a fire at 12.201.
@@ -336,7 +338,7 @@ namespace DevelopingFire
         private async void TimeKeeper()
         {
             var lastTime = DateTime.Now;
-            while (true)
+            while (!callEnded)
             {
                 await Delay(10);
                 // The loop wakes every 10 ms, but fires are managed only once more than 50 ms has
@@ -370,6 +372,7 @@ namespace DevelopingFire
 
         public override void OnCancelBefore()
         {
+            callEnded = true;
             // Passing false clears every fire, so the position and the 150 m are not used.
             stopFires(false, jobCoords[jobSelect], 150.0f);
             Debug.WriteLine("Fires cleared. Active Fires:" + ActiveFires.Count.ToString());

@@ -97,13 +97,17 @@ public class DevelopingFireTests
         Assert.Contains("Player now carries FireExtinguisher, 2000 rounds, equipped", log.ToString());
     }
 
-    [Fact]
-    public async Task Ending_the_call_removes_every_fire()
+    [Theory]
+    [InlineData(10)]
+    [InlineData(46)]
+    public async Task Ending_the_call_removes_every_fire_and_starts_no_more(int second)
     {
         var callout = await Accept("San Andreas Park Rangers", "RANGER1");
-        BaseScript.RunFor(46000);
+        BaseScript.RunFor(second * 1000);
         callout.OnCancelBefore();
         Assert.Equal(0, Burning(callout.Location));
         Assert.Contains("Fires cleared. Active Fires:0", log.ToString());
+        BaseScript.RunFor(120000 - second * 1000);
+        Assert.Equal(0, Burning(callout.Location));
     }
 }
