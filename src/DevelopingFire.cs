@@ -164,8 +164,8 @@ namespace DevelopingFire
             dynamic PlayerData = GetPlayerData();
             if (PlayerData.Department == "Los Santos Police Department" || PlayerData.Callsign.StartsWith("LSPD") || PlayerData.Callsign.StartsWith("CITY"))
             {
-                // The upper bound 4 is exclusive, so any of the four sites 0-3 can be picked.
-                jobSelect = random.Next(0, 4);
+                // The upper bound jobCoords.Length (4) is exclusive, so any of the four sites 0-3 can be picked.
+                jobSelect = random.Next(0, jobCoords.Length);
                 return;
             }
             else if (PlayerData.Department == "San Andreas Park Rangers" || PlayerData.Callsign.StartsWith("PARKS") || PlayerData.Callsign.StartsWith("SAPR"))
@@ -183,15 +183,13 @@ namespace DevelopingFire
             }
             else if (PlayerData.Department == "San Andreas Fire Department")
             {
-                jobSelect = random.Next(0, 4);
+                jobSelect = random.Next(0, jobCoords.Length);
                 isFireDept = true;
                 return;
             }
             else
             {
                 Debug.WriteLine("SCP: Department name not recognised, rolling all available callout locations.");
-                // jobCoords.Length is 4, so this picks from the same 0-3 range as the other
-                // departments.
                 jobSelect = random.Next(0, jobCoords.Length);
             }
             return;
