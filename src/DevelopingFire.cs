@@ -198,10 +198,9 @@ namespace DevelopingFire
         private void StartFire(Vector3 firePos, int maxFlames, int maxRange, bool explosion)
         {
             if (callEnded) return; //FireSpreader's timers can still run out after the call has ended.
-            Vector3 firePosI = firePos;
             // The flame is lowered so it sits on the ground instead of above it. For example, a
             // site at Z 13.071 gives a fire at 12.201.
-            firePosI.Z -= 0.87f; //Fixes hovering fire
+            firePos.Z -= 0.87f; //Fixes hovering fire
             // Calls that ask for 15-30 keep their value, and anything larger becomes 30.
             if (maxRange > 30)
             { //Limit max fire distance to prevent issues when spread is set to high.
@@ -214,7 +213,7 @@ namespace DevelopingFire
             { //As above.
                 maxFlames = 100;
             }
-            var fire = new FireScript.Fire(firePosI, maxFlames, false, maxRange, explosion);
+            var fire = new FireScript.Fire(firePos, maxFlames, false, maxRange, explosion);
             ActiveFires.Add(fire);
             fire.Start();
         }
