@@ -108,7 +108,7 @@ namespace DevelopingFire
 
             InitBase(spawnPoint);
 
-            //Reaardless of location and dept, this shouldn't change.
+            //Regardless of location and dept, this shouldn't change.
             ShortName = "Developing Fire";
             ResponseCode = 3;
             StartDistance = 100f;
